@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using FieldSecurity.Helper;
 using FieldSecurity.DataClasses;
 using Microsoft.Xrm.Sdk;
+using Label = System.Windows.Forms.Label;
 
 namespace FieldSecurity
 {
@@ -69,6 +70,8 @@ namespace FieldSecurity
         private DataGridViewCheckBoxColumn ValidForReadHidden;
         private DataGridViewCheckBoxColumn ValidForCreateHidden;
         private DataGridViewCheckBoxColumn ValidForUpdateHidden;
+        private ContextMenuStrip FieldSecurityContextMenu;
+        private ToolStripMenuItem deleteFieldSecurityProfileToolStripMenuItem;
 
         protected override void Dispose(bool disposing)
         {
@@ -85,6 +88,7 @@ namespace FieldSecurity
         /// </summary>
         private void InitializeComponent()
         {
+            this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FieldSecurity));
             System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle1 = new System.Windows.Forms.DataGridViewCellStyle();
             System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle2 = new System.Windows.Forms.DataGridViewCellStyle();
@@ -128,6 +132,8 @@ namespace FieldSecurity
             this.ValidForReadHidden = new System.Windows.Forms.DataGridViewCheckBoxColumn();
             this.ValidForCreateHidden = new System.Windows.Forms.DataGridViewCheckBoxColumn();
             this.ValidForUpdateHidden = new System.Windows.Forms.DataGridViewCheckBoxColumn();
+            this.FieldSecurityContextMenu = new System.Windows.Forms.ContextMenuStrip(this.components);
+            this.deleteFieldSecurityProfileToolStripMenuItem = new System.Windows.Forms.ToolStripMenuItem();
             this.GroupBoxEntities = new System.Windows.Forms.GroupBox();
             this.EntitiesGridView = new System.Windows.Forms.DataGridView();
             this.EntityDisplayColumn = new System.Windows.Forms.DataGridViewTextBoxColumn();
@@ -154,6 +160,7 @@ namespace FieldSecurity
             ((System.ComponentModel.ISupportInitialize)(this.RefreshImage)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.SaveFieldSecurityImage)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.FieldSecurityGridView)).BeginInit();
+            this.FieldSecurityContextMenu.SuspendLayout();
             this.GroupBoxEntities.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.EntitiesGridView)).BeginInit();
             this.GroupBoxFields.SuspendLayout();
@@ -404,6 +411,7 @@ namespace FieldSecurity
             this.ValidForReadHidden,
             this.ValidForCreateHidden,
             this.ValidForUpdateHidden});
+            this.FieldSecurityGridView.ContextMenuStrip = this.FieldSecurityContextMenu;
             this.FieldSecurityGridView.Enabled = false;
             this.FieldSecurityGridView.Location = new System.Drawing.Point(6, 64);
             this.FieldSecurityGridView.Name = "FieldSecurityGridView";
@@ -491,6 +499,21 @@ namespace FieldSecurity
             this.ValidForUpdateHidden.HeaderText = "";
             this.ValidForUpdateHidden.Name = "ValidForUpdateHidden";
             this.ValidForUpdateHidden.Visible = false;
+            // 
+            // FieldSecurityContextMenu
+            // 
+            this.FieldSecurityContextMenu.Items.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.deleteFieldSecurityProfileToolStripMenuItem});
+            this.FieldSecurityContextMenu.Name = "FieldSecurityContextMenu";
+            this.FieldSecurityContextMenu.Size = new System.Drawing.Size(222, 26);
+            this.FieldSecurityContextMenu.Opening += new System.ComponentModel.CancelEventHandler(this.FieldSecurityContextMenu_Opening);
+            this.FieldSecurityContextMenu.ItemClicked += new System.Windows.Forms.ToolStripItemClickedEventHandler(this.FieldSecurityContextMenu_ItemClicked);
+            // 
+            // deleteFieldSecurityProfileToolStripMenuItem
+            // 
+            this.deleteFieldSecurityProfileToolStripMenuItem.Name = "deleteFieldSecurityProfileToolStripMenuItem";
+            this.deleteFieldSecurityProfileToolStripMenuItem.Size = new System.Drawing.Size(221, 22);
+            this.deleteFieldSecurityProfileToolStripMenuItem.Text = "Delete Field Security Profile";
             // 
             // GroupBoxEntities
             // 
@@ -751,6 +774,7 @@ namespace FieldSecurity
             ((System.ComponentModel.ISupportInitialize)(this.RefreshImage)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.SaveFieldSecurityImage)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.FieldSecurityGridView)).EndInit();
+            this.FieldSecurityContextMenu.ResumeLayout(false);
             this.GroupBoxEntities.ResumeLayout(false);
             ((System.ComponentModel.ISupportInitialize)(this.EntitiesGridView)).EndInit();
             this.GroupBoxFields.ResumeLayout(false);

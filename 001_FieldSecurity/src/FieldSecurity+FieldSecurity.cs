@@ -559,6 +559,7 @@ namespace FieldSecurity
                 // The flags are cleared before the delete and rebind, so the grid and its hidden
                 // snapshot both show the field as unset.
                 fieldSecurity.ValidForCreate = fieldSecurity.ValidForRead = fieldSecurity.ValidForUpdate = false;
+                fieldSecurity.SecurityRole = ((Role)roleComboBox.SelectedItem).RoleName;
 
                 DeleteFieldSecurityProfileDelegate deleteFieldSecurityDelegate = new DeleteFieldSecurityProfileDelegate(CrmHelper.DeletedFieldSecurityProfile);
                 ShowProgress(string.Format("Queuing delete of profile for Attribute: {0}", fieldSecurity.AttributeDisplayName));
@@ -572,6 +573,10 @@ namespace FieldSecurity
 
         private void FieldSecurityGridView_CellMouseDown(object sender, DataGridViewCellMouseEventArgs e)
         {
+            // A right-click does not move the current cell by itself, and the context menu acts
+            // on the current cell.
+            if (e.Button == MouseButtons.Right && e.RowIndex >= 0 && e.ColumnIndex >= 0)
+                this.FieldSecurityGridView.CurrentCell = this.FieldSecurityGridView.Rows[e.RowIndex].Cells[e.ColumnIndex];
         }
 
         /// <summary>

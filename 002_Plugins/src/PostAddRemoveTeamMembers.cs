@@ -17,9 +17,9 @@ namespace Plugins
             IOrganizationServiceFactory objFactory = (IOrganizationServiceFactory)serviceProvider.GetService(typeof(IOrganizationServiceFactory));
             IPluginExecutionContext context = (IPluginExecutionContext)serviceProvider.GetService(typeof(IPluginExecutionContext));
             var service = objFactory.CreateOrganizationService(context.UserId);
-            // These message names are compared case-sensitively, while the checks further down
-            // ignore case.
-            if (!context.MessageName.Equals("addmembers") && !context.MessageName.Equals("removemembers"))
+            // CRM names these messages AddMembers and RemoveMembers, so case is ignored here as in
+            // the checks further down.
+            if (!context.MessageName.Equals("addmembers", StringComparison.OrdinalIgnoreCase) && !context.MessageName.Equals("removemembers", StringComparison.OrdinalIgnoreCase))
             {
                 return;
             }
