@@ -250,7 +250,6 @@ namespace Microsoft.Xrm.Tooling.Connector
             XElement entity = fetch.Element("entity");
             QueryExpression query = new QueryExpression((string)entity.Attribute("name"));
             query.TopCount = (int?)fetch.Attribute("count");
-            query.Distinct = (bool?)fetch.Attribute("distinct") ?? false;
             string[] columns = entity.Elements("attribute").Select(a => (string)a.Attribute("name")).ToArray();
             query.ColumnSet = columns.Length > 0 ? new ColumnSet(columns) : new ColumnSet(true);
             foreach (XElement order in entity.Elements("order"))

@@ -29,7 +29,7 @@ namespace Security.Tests
         [Fact]
         public void PostCreateAddsTheFieldPermissionToTheRolesProfile()
         {
-            FieldSecurityConfiguration field = this.ConfigureCreditLimit();
+            this.ConfigureCreditLimit();
             Entity permission = Assert.Single(MainWindow.Records(this._service, "fieldpermission"));
             Assert.Equal(MainWindow.Records(this._service, "fieldsecurityprofile").Single().Id, permission.GetAttributeValue<EntityReference>("fieldsecurityprofileid").Id);
             Assert.Equal(new[] { 4, 0, 4 }, new[] { "canread", "cancreate", "canupdate" }.Select(a => permission.GetAttributeValue<OptionSetValue>(a).Value));
