@@ -326,6 +326,13 @@ namespace FieldSecurity
                 {
                     List<FieldSecurityConfiguration> fieldCollection = (List<FieldSecurityConfiguration>)this.FieldSecurityGridView.DataSource;
 
+                    // Every row is cleared first, so rows this role has no stored permission for do
+                    // not keep the flags of the previously chosen role.
+                    foreach (FieldSecurityConfiguration fieldSecurity in fieldCollection)
+                    {
+                        fieldSecurity.ValidForUpdate = fieldSecurity.ValidForCreate = fieldSecurity.ValidForRead = false;
+                    }
+
                     foreach (FieldSecurityConfiguration fieldSecurity in fSecurityCollection)
                     {
                         // Rows are matched on both entity and attribute logical name.
@@ -580,15 +587,15 @@ namespace FieldSecurity
         }
 
         /// <summary>
-        /// Rebinds the grid and refreshes the hidden snapshot. The given list is then stored as the
-        /// role's current configuration.
+        /// Rebinds the grid and refreshes the hidden snapshot. The role's configurations are then
+        /// read again from CRM, so only fields that have a record count as existing on save.
         /// </summary>
         private void BindFieldSecurityGridView(List<FieldSecurityConfiguration> fieldCollection, string selectedRole)
         {
             FieldSecurityGridView.DataSource = null;
             FieldSecurityGridView.DataSource = fieldCollection;
             SetHiddenColumnsForfieldSecurityGridView();
-            this._roleSecurityConfiguration[selectedRole] = fieldCollection;
+            this._roleSecurityConfiguration[selectedRole] = CrmHelper.GetConfigurations(this._crmConnector.Service, selectedRole);
         }
 
         private void DeleteProfileImage_Click(object sender, EventArgs e)

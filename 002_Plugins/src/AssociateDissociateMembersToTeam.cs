@@ -61,17 +61,19 @@ namespace Plugins
             }
             catch (FaultException<OrganizationServiceFault> ex)
             {
-                // Errors are recorded as a failure audit entry and not rethrown, so the triggering
-                // operation still completes.
+                // Errors are recorded as a failure audit entry and rethrown, so the triggering
+                // operation fails with them.
                 string errorMesaage = ex.InnerException == null ? ex.Message : ex.InnerException.Message;
                 // If the service fault came from a failed audit write, this second write can also
                 // throw, and that exception leaves the plugin.
                 PluginHelper.CreateFieldSecurityAuditEntity("Operation End for Field Security Plugin : Associating/ Disassociating members from team", errorMesaage, service);
+                throw;
             }
             catch (Exception ex)
             {
                 string errorMesaage = ex.InnerException == null ? ex.Message : ex.InnerException.Message;
                 PluginHelper.CreateFieldSecurityAuditEntity("Operation End for Field Security Plugin : Associating/ Disassociating members from team", errorMesaage, service);
+                throw;
             }
         }
 

@@ -87,18 +87,20 @@ namespace Plugins
                                     }
 
                                     // Each role gets its own end entry; failures are audited and
-                                    // swallowed so the association still completes.
+                                    // rethrown, so the association fails with them.
                                     PluginHelper.CreateFieldSecurityAuditEntity("Operation end for Field Security Plugin : Associate roles to user/ teams", string.Empty, organizationService);
                                 }
                                 catch (FaultException<OrganizationServiceFault> ex)
                                 {
                                     var message = ex.InnerException == null ? ex.Message : ex.InnerException.Message;
                                     PluginHelper.CreateFieldSecurityAuditEntity("Operation end for Field Security Plugin : Associate roles to user/ teams", message, organizationService);
+                                    throw;
                                 }
                                 catch (Exception ex)
                                 {
                                     var message = ex.InnerException == null ? ex.Message : ex.InnerException.Message;
                                     PluginHelper.CreateFieldSecurityAuditEntity("Operation end for Field Security Plugin : Associate roles to user/ teams", message, organizationService);
+                                    throw;
                                 }
                             }
 

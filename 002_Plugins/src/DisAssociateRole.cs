@@ -110,21 +110,23 @@ namespace Plugins
                                             }                                            
                                         }
                                     }                                    
-                                    // Each role is wrapped in its own try, so a failure on one
-                                    // role is audited and the remaining roles are still handled.
+                                    // Each role is wrapped in its own try, so a failure on a role
+                                    // is audited before it is rethrown.
                                     PluginHelper.CreateFieldSecurityAuditEntity("Operation end for Field Security Plugin : Disassociate roles to user/ teams", string.Empty, organizationService);
                                 }
                                 catch (FaultException<OrganizationServiceFault> ex)
                                 {
-                                    // Failures are audited and swallowed, so the disassociation
-                                    // itself is never rolled back.
+                                    // Failures are audited and rethrown, so the caller learns that
+                                    // users may still be on the role's team.
                                     var message = ex.InnerException == null ? ex.Message : ex.InnerException.Message;
                                     PluginHelper.CreateFieldSecurityAuditEntity("Operation end for Field Security Plugin : Disassociate roles to user/ teams", message, organizationService);
+                                    throw;
                                 }
                                 catch (Exception ex)
                                 {
                                     var message = ex.InnerException == null ? ex.Message : ex.InnerException.Message;
                                     PluginHelper.CreateFieldSecurityAuditEntity("Operation end for Field Security Plugin : Disassociate roles to user/ teams", message, organizationService);
+                                    throw;
                                 }
                             }
 

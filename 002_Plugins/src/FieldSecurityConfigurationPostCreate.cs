@@ -64,15 +64,17 @@ namespace Plugins
                 }
                 catch (FaultException<OrganizationServiceFault> ex)
                 {
-                    // Failures are audited and swallowed, so the configuration record is saved
-                    // even when the permission is not.
+                    // Failures are audited and rethrown, so the caller learns that the permission
+                    // was not saved.
                     var message = ex.InnerException == null ? ex.Message : ex.InnerException.Message;
                     PluginHelper.CreateFieldSecurityAuditEntity(String.Format("Creating Field Security profile for Role : {0}, Entity : {1},  Attribute : {2}", securityRoleName, entityDisplayName, attributeDisplayName), message, organizationService);
+                    throw;
                 }
                 catch (Exception ex)
                 {
                     var message = ex.InnerException == null ? ex.Message : ex.InnerException.Message;
                     PluginHelper.CreateFieldSecurityAuditEntity(String.Format("Creating Field Security profile for role : {0}, Entity : {1},  Attribute : {2}", securityRoleName, entityDisplayName, attributeDisplayName), message, organizationService);
+                    throw;
                 }
             }
         }

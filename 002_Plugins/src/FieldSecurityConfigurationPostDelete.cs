@@ -55,15 +55,17 @@ namespace Plugins
                 }
                 catch (FaultException<OrganizationServiceFault> ex)
                 {
-                    // Failures are audited and swallowed, so the configuration record is deleted
-                    // even if the permission remains.
+                    // Failures are audited and rethrown, so the caller learns that the permission
+                    // remains.
                     var message = ex.InnerException == null ? ex.Message : ex.InnerException.Message;
                     PluginHelper.CreateFieldSecurityAuditEntity(String.Format("Deleting Field Security Profile for Role : {0}, Entity : {1},  Attribute : {2}", securityRoleName, entityDisplayName, attributeDisplayName), message, organizationService);
+                    throw;
                 }
                 catch (Exception ex)
                 {
                     var message = ex.InnerException == null ? ex.Message : ex.InnerException.Message;
                     PluginHelper.CreateFieldSecurityAuditEntity(String.Format("Deleting Field Security Profile for Role : {0}, Entity : {1},  Attribute : {2}", securityRoleName, entityDisplayName, attributeDisplayName), message, organizationService);
+                    throw;
                 }
             }
         }

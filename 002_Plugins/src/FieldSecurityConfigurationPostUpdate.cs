@@ -86,14 +86,16 @@ namespace Plugins
                 catch (FaultException<OrganizationServiceFault> ex)
                 {
                     // The inner message is preferred when present. The exception is audited and
-                    // swallowed, so the triggering update still succeeds.
+                    // rethrown, so the caller learns that the permission keeps its old values.
                     var message = ex.InnerException == null ? ex.Message : ex.InnerException.Message;
                     PluginHelper.CreateFieldSecurityAuditEntity(String.Format("Updating Field Security Profile for Role : {0}, Entity : {1},  Attribute : {2}", securityRoleName, entityDisplayName, attributeDisplayName), message, organizationService);
+                    throw;
                 }
                 catch (Exception ex)
                 {
                     var message = ex.InnerException == null ? ex.Message : ex.InnerException.Message;
                     PluginHelper.CreateFieldSecurityAuditEntity(String.Format("Updating Field Security Profile for Role : {0}, Entity : {1},  Attribute : {2}", securityRoleName, entityDisplayName, attributeDisplayName), message, organizationService);
+                    throw;
                 }
             }
         }

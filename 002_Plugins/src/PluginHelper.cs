@@ -4,6 +4,7 @@ using Microsoft.Xrm.Sdk.Query;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 
 namespace Plugins
 {
@@ -88,8 +89,8 @@ namespace Plugins
         /// <returns></returns>
         internal static Guid[] GetUsersInRole(Guid roleId, IOrganizationService service)
         {
-            // The count of 50 caps the result, so a role with more enabled users returns only the
-            // first 50.
+            // The count of 50 is the page size; the pages are read in turn below, so a role with
+            // more enabled users returns all of them.
             string fetchFormat = string.Format(@"<fetch mapping='logical' count='50' version='1.0'>
                                   <entity name='systemuser'>
                                     <attribute name='fullname' />
@@ -107,15 +108,23 @@ namespace Plugins
                                 </fetch>", roleId);
             // The role is matched only through direct user-role links, so users who hold the role
             // only through a team are not returned.
-            FetchExpression fetch = new FetchExpression(fetchFormat);
-            EntityCollection users = service.RetrieveMultiple(fetch);
             List<Guid> uuids = new List<Guid>();
-            foreach (var user in users.Entities)
+            EntityCollection users;
+            int page = 1;
+            do
             {
-                // The query names only fullname, so this reads systemuserid from the record and
-                // falls back to Guid.Empty if that attribute is absent.
-                uuids.Add(user.GetAttributeValue<Guid>("systemuserid"));
+                XElement pagedFetch = XElement.Parse(fetchFormat);
+                pagedFetch.SetAttributeValue("page", page++);
+                FetchExpression fetch = new FetchExpression(pagedFetch.ToString());
+                users = service.RetrieveMultiple(fetch);
+                foreach (var user in users.Entities)
+                {
+                    // The query names only fullname, so this reads systemuserid from the record and
+                    // falls back to Guid.Empty if that attribute is absent.
+                    uuids.Add(user.GetAttributeValue<Guid>("systemuserid"));
+                }
             }
+            while (users.MoreRecords);
             return uuids.ToArray();
         }
 

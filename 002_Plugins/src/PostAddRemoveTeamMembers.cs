@@ -28,13 +28,13 @@ namespace Plugins
                 if (context.InputParameters.ContainsKey("TeamId") && context.InputParameters.ContainsKey("MemberIds"))
                 {
                     Guid teamId = (Guid)context.InputParameters["TeamId"];
-                    // MemberIds is cast directly, so any other type throws and the empty catch
-                    // below swallows it.
+                    // MemberIds is cast directly, so any other type throws, and the catch below
+                    // audits and rethrows it.
                     Guid[] userIds = (Guid[])context.InputParameters["MemberIds"];
                     var team = service.Retrieve("team", teamId, new ColumnSet("name"));
                     // Teams whose name contains this marker are skipped, so adding or removing
                     // members on a companion team does not trigger this work again. A team with no
-                    // name would throw here, and the empty catch would swallow that.
+                    // name would throw here.
                     if (team.GetAttributeValue<string>("name").Contains("FieldSecurityConfigurator"))
                     {
                         return;
@@ -95,7 +95,13 @@ namespace Plugins
                     }
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // Failures are audited and rethrown, so the membership change fails with them.
+                var message = ex.InnerException == null ? ex.Message : ex.InnerException.Message;
+                PluginHelper.CreateFieldSecurityAuditEntity("Operation end for Field Security Plugin : Adding/ Removing members to team", message, service);
+                throw;
+            }
         }
     }
 }

@@ -163,9 +163,11 @@ namespace Microsoft.Xrm.Tooling.Connector
                 Func<Entity, string> key = r => Convert.ToString(Simplify(GetValue(r, order.AttributeName)), CultureInfo.InvariantCulture);
                 rows = order.OrderType == OrderType.Descending ? rows.OrderByDescending(key, StringComparer.OrdinalIgnoreCase) : rows.OrderBy(key, StringComparer.OrdinalIgnoreCase);
             }
-            if (expression.TopCount.HasValue)
-                rows = rows.Take(expression.TopCount.Value);
-            return new EntityCollection(rows.Select(r => Project(r, expression.ColumnSet)).ToList()) { EntityName = expression.EntityName };
+            List<Entity> matches = rows.ToList();
+            int pageSize = expression.PageInfo.Count > 0 ? expression.PageInfo.Count : matches.Count;
+            int skipped = (Math.Max(expression.PageInfo.PageNumber, 1) - 1) * pageSize;
+            return new EntityCollection(matches.Skip(skipped).Take(pageSize).Select(r => Project(r, expression.ColumnSet)).ToList())
+                { EntityName = expression.EntityName, MoreRecords = matches.Count > skipped + pageSize };
         }
 
         /// <summary>
@@ -241,15 +243,15 @@ namespace Microsoft.Xrm.Tooling.Connector
         }
 
         /// <summary>
-        /// Reads FetchXml into a QueryExpression: attributes, order, count, and filters and
-        /// link-entities at any depth.
+        /// Reads FetchXml into a QueryExpression: attributes, order, count and page (the page size
+        /// and the page asked for, as in CRM), and filters and link-entities at any depth.
         /// </summary>
         private static QueryExpression ParseFetch(string fetchXml)
         {
             XElement fetch = XElement.Parse(fetchXml);
             XElement entity = fetch.Element("entity");
             QueryExpression query = new QueryExpression((string)entity.Attribute("name"));
-            query.TopCount = (int?)fetch.Attribute("count");
+            query.PageInfo = new PagingInfo { Count = (int?)fetch.Attribute("count") ?? 0, PageNumber = (int?)fetch.Attribute("page") ?? 1 };
             string[] columns = entity.Elements("attribute").Select(a => (string)a.Attribute("name")).ToArray();
             query.ColumnSet = columns.Length > 0 ? new ColumnSet(columns) : new ColumnSet(true);
             foreach (XElement order in entity.Elements("order"))

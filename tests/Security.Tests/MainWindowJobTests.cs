@@ -78,6 +78,11 @@ namespace Security.Tests
                 Assert.Equal(new object[] { false, true }, window.Column("FieldSecurityGridView", "ReadColumn"));
                 window.ChooseRole("Sales Manager");
                 Assert.Equal(new object[] { false, false }, window.Column("FieldSecurityGridView", "ReadColumn"));
+                // A role with choices of its own on other fields does not keep the last role's.
+                window.Configure("System Administrator", "account", "creditlimit", true);
+                window.ChooseRole("Salesperson");
+                window.ChooseRole("System Administrator");
+                Assert.Equal(new object[] { true, false }, window.Column("FieldSecurityGridView", "ReadColumn"));
             }
         }
 
@@ -129,6 +134,11 @@ namespace Security.Tests
                 Assert.Equal(new object[] { team.Id, profile.Id }, new object[] { teamProfile["teamid"], teamProfile["fieldsecurityprofileid"] });
                 // The role's enabled users: Alice, not the disabled Carol.
                 Assert.Equal(new[] { Users.Alice }, MainWindow.Members(window.Service, "Team for Salesperson"));
+
+                // A field without a record is created, even after an earlier save.
+                fields.Rows[1].Cells["ReadColumn"].Value = true;
+                window.Click("SaveFieldSecurityImage");
+                Assert.True((bool)Assert.Single(MainWindow.Records(window.Service, "fs_fieldsecurityconfiguration"), c => (string)c["fs_attributelogicalname"] == "birthdate")["fs_validforread"]);
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Configuration;
 using System.Linq;
+using System.ServiceModel;
 using Microsoft.Crm.Sdk.Messages;
 using Microsoft.Xrm.Sdk;
 using Microsoft.Xrm.Tooling.Connector;
@@ -100,6 +101,22 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void EveryEnabledUserOfARoleJoinsItsCompanionTeamPastTheFirstFifty()
+        {
+            for (int i = 0; i < 60; i++)
+            {
+                Entity user = new Entity("systemuser");
+                user["isdisabled"] = false;
+                Entity userRole = new Entity("systemuserroles");
+                userRole["systemuserid"] = this._service.Create(user);
+                userRole["roleid"] = SalesManager.Id;
+                this._service.Create(userRole);
+            }
+            CrmHelper.ConfigureProfileForRole(this._service, "Sales Manager");
+            Assert.Equal(60, MainWindow.Members(this._service, "Team for Sales Manager").Count);
+        }
+
+        [Fact]
         public void ARoleWithoutProfileOrCompanionTeamIsSkipped()
         {
             this._service.Execute(new AddMembersTeamRequest { TeamId = SalesTeam, MemberIds = new[] { Users.Alice } });
@@ -112,11 +129,11 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void AFailureInsideAPluginWritesAFailureAuditRecord()
+        public void AFailureInsideAPluginIsAuditedAndReachesTheCaller()
         {
             FieldSecurityConfiguration field = this.ConfigureCreditLimit();
             // The profile already holds a field permission for this field.
-            CrmHelper.AddFieldSecurityProfile(this._service, field);
+            Assert.Throws<FaultException<OrganizationServiceFault>>(() => CrmHelper.AddFieldSecurityProfile(this._service, field));
             Entity failure = Assert.Single(Audits(this._service), a => a.GetAttributeValue<OptionSetValue>("fs_operationstatus").Value == 2);
             Assert.Contains("already exists", failure.GetAttributeValue<string>("fs_errormessage"));
         }
