@@ -23,7 +23,7 @@ namespace Plugins
             IOrganizationServiceFactory objFactory = (IOrganizationServiceFactory)serviceProvider.GetService(typeof(IOrganizationServiceFactory));
             IPluginExecutionContext context = (IPluginExecutionContext)serviceProvider.GetService(typeof(IPluginExecutionContext));
             var service = objFactory.CreateOrganizationService(context.UserId);
-            EntityReferenceCollection co = null;
+            EntityReferenceCollection relatedEntities = null;
             EntityReference target = null;
             try
             {
@@ -43,17 +43,17 @@ namespace Plugins
                         && context.InputParameters.ContainsKey("RelatedEntities") && context.InputParameters["RelatedEntities"] is EntityReferenceCollection)
                     {
                         target = (EntityReference)context.InputParameters["Target"];
-                        co = (EntityReferenceCollection)context.InputParameters["RelatedEntities"];
+                        relatedEntities = (EntityReferenceCollection)context.InputParameters["RelatedEntities"];
 
                         // The relationship can be fired from either side, so either a team or a
                         // user may be the target.
                         if (target.LogicalName.Equals("team"))
                         {
-                            HandleScenarioWhenTargetIsTeam(target, co, service, context);
+                            HandleScenarioWhenTargetIsTeam(target, relatedEntities, service, context);
                         }
                         else if (target.LogicalName.Equals("systemuser"))
                         {
-                            HandleScenarioWhenTargetIsUser(target, co, service, context);
+                            HandleScenarioWhenTargetIsUser(target, relatedEntities, service, context);
                         }
                         PluginHelper.CreateFieldSecurityAuditEntity("Operation End for Field Security Plugin : Associating/ Disassociating members from team", string.Empty, service);
                     }
@@ -154,9 +154,9 @@ namespace Plugins
             // one user as its member.
             foreach (var team in relatedEntities)
             {
-                EntityReferenceCollection t = new EntityReferenceCollection();
-                t.Add(target);
-                HandleScenarioWhenTargetIsTeam(team, t, orgService, pluginContext);
+                EntityReferenceCollection users = new EntityReferenceCollection();
+                users.Add(target);
+                HandleScenarioWhenTargetIsTeam(team, users, orgService, pluginContext);
             }
         }
     }

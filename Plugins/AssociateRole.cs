@@ -55,16 +55,16 @@ namespace Plugins
                                     var roleName = PluginHelper.GetRoleName(role.Id, organizationService);
                                     teamName = String.Format(PluginResource.TeamName, roleName);
                                     // Get Team for the role
-                                    Guid TeamInformation = PluginHelper.GetTeam(teamName, organizationService);
+                                    Guid teamId = PluginHelper.GetTeam(teamName, organizationService);
                                     // Nothing is added when the role has no team of the expected
                                     // name, and no audit entry records the skip.
-                                    if (TeamInformation != Guid.Empty)
+                                    if (teamId != Guid.Empty)
                                     {
                                         // Adding user to teams if Target is user 
                                         if (entityTarget.LogicalName.Equals("systemuser"))
                                         {
                                             // Adding User to Team for Target user 
-                                            AddMembersTeamRequest teamRequest = new AddMembersTeamRequest { TeamId = TeamInformation, MemberIds = new[] { entityTarget.Id } };
+                                            AddMembersTeamRequest teamRequest = new AddMembersTeamRequest { TeamId = teamId, MemberIds = new[] { entityTarget.Id } };
                                             // Adding is done without a membership check, unlike
                                             // the removal path.
                                             organizationService.Execute(teamRequest);
@@ -79,7 +79,7 @@ namespace Plugins
                                                 // All current members of the target team join the
                                                 // role's team; members who join that team later are
                                                 // not covered by this step.
-                                                AddMembersTeamRequest teamRequest = new AddMembersTeamRequest { TeamId = TeamInformation, MemberIds = usersOfTeam };
+                                                AddMembersTeamRequest teamRequest = new AddMembersTeamRequest { TeamId = teamId, MemberIds = usersOfTeam };
                                                 organizationService.Execute(teamRequest);
                                                 PluginHelper.CreateFieldSecurityAuditEntity(String.Format("Adding user(s) with Id : {0} to team : {1}", String.Join(",", usersOfTeam), teamName), string.Empty, organizationService);
                                             }

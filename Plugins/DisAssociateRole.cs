@@ -62,9 +62,9 @@ namespace Plugins
                                     // renamed or removed is skipped quietly.
                                     teamName = String.Format(PluginResource.TeamName, roleName);                                    
                                     // Get Team for the role
-                                    Guid TeamInformation = PluginHelper.GetTeam(teamName, organizationService);                                    
+                                    Guid teamId = PluginHelper.GetTeam(teamName, organizationService);                                    
                                     // If Team is available, process further
-                                    if (TeamInformation != Guid.Empty)
+                                    if (teamId != Guid.Empty)
                                     {
                                         // Removing user from teams if Target is user 
                                         if (entityTarget.LogicalName.Equals("systemuser"))
@@ -76,7 +76,7 @@ namespace Plugins
                                                 // no other path to this role, so a user who still
                                                 // has the role through another grant keeps their
                                                 // membership.
-                                                RemoveMembersTeamRequest teamRequest = new RemoveMembersTeamRequest { TeamId = TeamInformation, MemberIds = new[] { entityTarget.Id } };
+                                                RemoveMembersTeamRequest teamRequest = new RemoveMembersTeamRequest { TeamId = teamId, MemberIds = new[] { entityTarget.Id } };
                                                 organizationService.Execute(teamRequest);
                                                 PluginHelper.CreateFieldSecurityAuditEntity(String.Format("Removing user with Id : {0} from team : {1}", entityTarget.Id, teamName), string.Empty, organizationService);
                                             }
@@ -103,7 +103,7 @@ namespace Plugins
                                                 // left to remove.
                                                 if (UserGuidsToDeleteFromTeam.Count > 0)
                                                 {
-                                                    RemoveMembersTeamRequest teamRequest = new RemoveMembersTeamRequest { TeamId = TeamInformation, MemberIds = UserGuidsToDeleteFromTeam.ToArray() };
+                                                    RemoveMembersTeamRequest teamRequest = new RemoveMembersTeamRequest { TeamId = teamId, MemberIds = UserGuidsToDeleteFromTeam.ToArray() };
                                                     organizationService.Execute(teamRequest);
                                                     PluginHelper.CreateFieldSecurityAuditEntity(String.Format("Removing user(s) with Id : {0} from team : {1}", String.Join(",",UserGuidsToDeleteFromTeam), teamName), string.Empty, organizationService);
                                                 }

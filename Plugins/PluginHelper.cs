@@ -108,7 +108,7 @@ namespace Plugins
                                 </fetch>", roleId);
             // The role is matched only through direct user-role links, so users who hold the role
             // only through a team are not returned.
-            List<Guid> uuids = new List<Guid>();
+            List<Guid> userIds = new List<Guid>();
             EntityCollection users;
             int page = 1;
             do
@@ -121,11 +121,11 @@ namespace Plugins
                 {
                     // The query names only fullname, so this reads systemuserid from the record and
                     // falls back to Guid.Empty if that attribute is absent.
-                    uuids.Add(user.GetAttributeValue<Guid>("systemuserid"));
+                    userIds.Add(user.GetAttributeValue<Guid>("systemuserid"));
                 }
             }
             while (users.MoreRecords);
-            return uuids.ToArray();
+            return userIds.ToArray();
         }
 
         /// <summary>

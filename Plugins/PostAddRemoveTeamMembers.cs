@@ -50,15 +50,15 @@ namespace Plugins
                         {
                             //Add the user to teams which is having a security profile
                             //Because pulling security permits the user to acquire role permissions
-                            Guid t = PluginHelper.GetTeam(string.Format(PluginResource.TeamName, role.GetAttributeValue<string>("name")), service);
-                            if (t != Guid.Empty)
+                            Guid roleTeamId = PluginHelper.GetTeam(string.Format(PluginResource.TeamName, role.GetAttributeValue<string>("name")), service);
+                            if (roleTeamId != Guid.Empty)
                             {
                                 if (context.MessageName.Equals("addmembers", StringComparison.OrdinalIgnoreCase))
                                 {
                                     AddMembersTeamRequest request = new AddMembersTeamRequest()
                                     {
                                         MemberIds = userIds,
-                                        TeamId = t
+                                        TeamId = roleTeamId
                                     };
                                     service.Execute(request);
                                 }
@@ -85,7 +85,7 @@ namespace Plugins
                                         RemoveMembersTeamRequest request = new RemoveMembersTeamRequest()
                                         {
                                             MemberIds = users.ToArray(),
-                                            TeamId = t
+                                            TeamId = roleTeamId
                                         };
                                         service.Execute(request);
                                     }
