@@ -72,8 +72,7 @@ namespace FieldSecurity
 
         public List<CrmEntity> LoadEntities()
         {
-            List<CrmEntity> entityCollection = CrmHelper.GetCrmEntities(this._crmConnector.Service);
-            return entityCollection;
+            return CrmHelper.GetCrmEntities(this._crmConnector.Service);
         }
 
         public List<CrmAttribute> LoadAttributes(CrmEntity crmEntity)

@@ -58,7 +58,7 @@ namespace Plugins
                         // configuration for the same field and role relies on the service to
                         // reject or accept the duplicate.
                         fieldPermission.Attributes.Add("fieldsecurityprofileid", new EntityReference("fieldsecurityprofile", fieldSecurityProfileId));
-                        Guid fieldSecurityId = organizationService.Create(fieldPermission);
+                        organizationService.Create(fieldPermission);
                         PluginHelper.CreateFieldSecurityAuditEntity(String.Format("Creating Field Security profile for Role : {0}, Entity : {1},  Attribute : {2}", securityRoleName, entityDisplayName, attributeDisplayName), string.Empty, organizationService);
                     }
                 }
