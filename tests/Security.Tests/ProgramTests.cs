@@ -9,7 +9,7 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// Jobs 1 and 12: the start, its connection, and the donation link.
+    /// The start, its connection, and the donation link.
     /// </summary>
     public class ProgramTests
     {

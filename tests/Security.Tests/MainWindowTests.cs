@@ -9,9 +9,9 @@ using Xunit;
 namespace Security.Tests
 {
     /// <summary>
-    /// Jobs 2 to 10: the main window's buttons, grids and context menu on the stand-in organization.
+    /// The main window's buttons, grids and context menu on the stand-in organization.
     /// </summary>
-    public class MainWindowJobTests
+    public class MainWindowTests
     {
         [Fact]
         public void LoadEntitiesFillsTheEntityGrid()
